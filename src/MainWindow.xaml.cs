@@ -66,7 +66,22 @@ namespace ApplyPatchToYMM3
             {
                 // The installer's own folder is the source, so its whole tree, subfolders
                 // included, lands beside the chosen exe.
-                copyDir(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), Path.GetDirectoryName(path));
+                try
+                {
+                    copyDir(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), Path.GetDirectoryName(path));
+                }
+                catch (Exception ex)
+                {
+                    // A locked or unwritable target stops the copy; the window is enabled again
+                    // so the patch can be applied once more.
+                    pushMessage("パッチ処理に失敗");
+                    this.Dispatcher.Invoke(new Action(() =>
+                    {
+                        body.IsEnabled = true;
+                        MessageBox.Show("パッチの適用に失敗しました。\n" + ex.Message);
+                    }));
+                    return;
+                }
                 pushMessage("パッチ処理を完了");
                 // Re-enabling and closing must go through the Dispatcher because this lambda runs
                 // off the UI thread.
