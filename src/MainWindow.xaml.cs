@@ -109,9 +109,9 @@ namespace ApplyPatchToYMM3
                 Directory.CreateDirectory(to);
             // Subfolders are copied before the files of this folder; the target folder is created
             // on the way.
-            foreach (var friend in Directory.EnumerateDirectories(from))
+            foreach (var subDir in Directory.EnumerateDirectories(from))
             {
-                copyDir(friend, to + "\\" + Path.GetFileName(friend));
+                copyDir(subDir, to + "\\" + Path.GetFileName(subDir));
             }
             foreach (var file in Directory.EnumerateFiles(from))
             {
