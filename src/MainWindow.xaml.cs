@@ -13,7 +13,7 @@ namespace ApplyPatchToYMM3
     /// </summary>
     public partial class MainWindow : Window
     {
-        System.Threading.Tasks.Task task;
+        Task task;
         public MainWindow()
         {
             InitializeComponent();
@@ -62,7 +62,7 @@ namespace ApplyPatchToYMM3
             // The path is read here on the UI thread; the task cannot touch the TextBox directly.
             var path = PathTB.Text;
             pushMessage("パッチ処理を開始中");
-            task = new System.Threading.Tasks.Task(() =>
+            task = new Task(() =>
             {
                 // The installer's own folder is the source, so its whole tree, subfolders
                 // included, lands beside the chosen exe.
